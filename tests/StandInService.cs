@@ -52,6 +52,21 @@ namespace Ixtelin.Updater.Tests
             return folder;
         }
 
+        /// <summary>
+        /// Records the client's module events as lines such as "progress Core 4096".
+        /// </summary>
+        public static BlockingCollection<string> Record(UpdateClient client)
+        {
+            var events = new BlockingCollection<string>();
+            client.ModuleDownloadProgress += (sender, e) => events.Add("progress " + e.Module + " " + e.Progress);
+            client.ModuleDownloadComplete += (sender, e) => events.Add("downloaded " + e.Module + " " + e.Result);
+            client.ModuleInstallStart += (sender, e) => events.Add("installing " + e.Module);
+            client.ModuleInstallComplete += (sender, e) => events.Add("installed " + e.Module + " " + e.Success);
+            client.ModuleUninstallStart += (sender, e) => events.Add("uninstalling " + e.Module);
+            client.ModuleUninstallComplete += (sender, e) => events.Add("uninstalled " + e.Module + " " + e.Success);
+            return events;
+        }
+
         public static T Next<T>(BlockingCollection<T> events)
         {
             T next;

@@ -1,32 +1,10 @@
-using System;
-using System.IO;
-
 namespace Ixtelin.ActionService
 {
     /// <summary>
-    /// A module installed locally, at the version that is installed.
+    /// A module installed locally, at the version that is installed. It has the name, version and
+    /// layout of an UpdateModule.
     /// </summary>
-    public class InstalledModule : IPacketData
+    public class InstalledModule : UpdateModule
     {
-        public string Name { get; set; }
-
-        public Version Version { get; set; }
-
-        public override string ToString()
-        {
-            return Name + " " + Version;
-        }
-
-        public void Write(BinaryWriter writer)
-        {
-            writer.Write(Name);
-            writer.Write(Version);
-        }
-
-        public void Read(BinaryReader reader)
-        {
-            Name = reader.ReadString();
-            Version = reader.ReadVersion();
-        }
     }
 }

@@ -140,7 +140,7 @@ namespace StandIn
                 prepare = client.PrepareForUpdate(start.Product);
                 if (prepare == null || prepare.Cancel)
                 {
-                    Print("The update of " + start.Product + " (" + module + ") was put off.");
+                    Print("The update of " + start.Product + " (" + module + ") was put off; it would start " + (prepare == null ? "nothing" : prepare.ReloadExe));
                     return;
                 }
             }

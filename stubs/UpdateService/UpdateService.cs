@@ -85,7 +85,7 @@ namespace StandIn
 
         /// <summary>
         /// Carries out one request and answers it at once; work that pushes messages runs after
-        /// the answer, on a pool thread.
+        /// the answer, on a thread of its own.
         /// </summary>
         public void Serve(ServiceClient client, long packetId, Commands command, BinaryReader reader)
         {
@@ -170,7 +170,7 @@ namespace StandIn
             client.Answer(packetId, answer);
             if (later != null)
             {
-                ThreadPool.QueueUserWorkItem(state =>
+                new Thread(() =>
                 {
                     try
                     {
@@ -180,7 +180,7 @@ namespace StandIn
                     {
                         Print(command + " failed: " + e.Message);
                     }
-                });
+                }) { IsBackground = true }.Start();
             }
         }
 
