@@ -46,14 +46,13 @@ namespace Ixtelin.ServiceClientBase
         /// <summary>
         /// Sends a payload under a new packet id without waiting for an answer.
         /// </summary>
-        public long Send(RzServiceType serviceType, byte[] payload)
+        public void Send(RzServiceType serviceType, byte[] payload)
         {
             long packetId = Interlocked.Increment(ref m_lastPacketId);
             lock (m_writeLock)
             {
                 WriteFrame(m_stream, serviceType, packetId, payload);
             }
-            return packetId;
         }
 
         /// <summary>
