@@ -265,6 +265,7 @@ namespace StandIn
 
         private void CheckForUpdates(ServiceClient client)
         {
+            var args = new UpdatesAvailableEventArgs();
             lock (m_lock)
             {
                 if (client.ShowsUpdates)
@@ -272,8 +273,9 @@ namespace StandIn
                     PrintView();
                     return;
                 }
-                client.Push(Commands.UpdatesAvailable, new UpdatesAvailableEventArgs { Updates = GetUpdates() });
+                args.Updates = GetUpdates();
             }
+            client.Push(Commands.UpdatesAvailable, args);
         }
 
         /// <summary>
