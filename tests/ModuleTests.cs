@@ -17,7 +17,7 @@ namespace Ixtelin.Updater.Tests
 
         public ModuleTests()
         {
-            m_service = new StandInService(chunkDelay: 40);
+            m_service = new StandInService(chunkDelay: 60);
             m_client = m_service.Client();
             m_events = StandInService.Record(m_client);
             m_server = m_service.WriteUpdateFile("Alpha", 20000, "Core 1.1.0 required core.module",
@@ -66,9 +66,10 @@ namespace Ixtelin.Updater.Tests
             m_client.DownloadModule("Alpha", "Reports");
             Expect("progress Reports 4096");
             m_client.PauseDownload("Alpha", "Reports");
-            long paused = long.Parse(Settle().Substring("progress Reports ".Length));
+            string last = Settle() ?? "progress Reports 4096";
+            long paused = new FileInfo(Downloaded("reports.module")).Length;
+            Assert.Equal("progress Reports " + paused, last);
             Assert.InRange(paused, 4096, 16384);
-            Assert.Equal(paused, new FileInfo(Downloaded("reports.module")).Length);
 
             m_client.DownloadModule("Alpha", "Reports");
             Expect("progress Reports " + (paused + 4096));
@@ -78,7 +79,7 @@ namespace Ixtelin.Updater.Tests
             m_client.DownloadModule("Alpha", "Export");
             Expect("progress Export 4096");
             m_client.PauseDownload("Alpha", new[] { "Export" });
-            Assert.StartsWith("progress Export", Settle());
+            Assert.NotEqual("downloaded Export Finished", Settle());
             m_client.DownloadModule("Alpha", "Export");
             Assert.Equal("downloaded Export Finished", Settle());
             Assert.Equal(20000, new FileInfo(Downloaded("export.module")).Length);

@@ -19,17 +19,19 @@ namespace Ixtelin.Updater.Tests
             {
                 RzServiceType serviceType;
                 long packetId;
-                using (var pipe = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 2))
+                // The second instance waits from the start, so the pipe keeps listening when the
+                // first one closes.
+                using (var second = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 2))
                 {
-                    pipe.WaitForConnection();
-                    ClientPipeSocket.ReadFrame(pipe, out serviceType, out packetId);
-                }
-                using (var pipe = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 2))
-                {
-                    pipe.WaitForConnection();
-                    ClientPipeSocket.ReadFrame(pipe, out serviceType, out packetId);
-                    ClientPipeSocket.WriteFrame(pipe, serviceType, packetId, new byte[] { 1 });
-                    ClientPipeSocket.ReadFrame(pipe, out serviceType, out packetId);
+                    using (var first = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 2))
+                    {
+                        first.WaitForConnection();
+                        ClientPipeSocket.ReadFrame(first, out serviceType, out packetId);
+                    }
+                    second.WaitForConnection();
+                    ClientPipeSocket.ReadFrame(second, out serviceType, out packetId);
+                    ClientPipeSocket.WriteFrame(second, serviceType, packetId, new byte[] { 1 });
+                    ClientPipeSocket.ReadFrame(second, out serviceType, out packetId);
                 }
             });
 

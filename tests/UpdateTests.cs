@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -10,7 +11,7 @@ namespace Ixtelin.Updater.Tests
 {
     public class UpdateTests
     {
-        private static string Names(System.Collections.Generic.IEnumerable<object> items)
+        private static string Names(IEnumerable<object> items)
         {
             return string.Join(", ", items);
         }
