@@ -15,7 +15,7 @@ namespace Ixtelin.Updater
         {
         }
 
-        public void Execute(string productName, string moudleName, Version moduleVersion, UpdateModule updateModule)
+        public void Execute(string productName, string moduleName, Version moduleVersion, UpdateModule updateModule)
         {
             byte[] data;
             using (var stream = new MemoryStream())
@@ -23,7 +23,7 @@ namespace Ixtelin.Updater
                 using (var writer = new BinaryWriter(stream))
                 {
                     writer.Write(productName);
-                    writer.Write(moudleName);
+                    writer.Write(moduleName);
                     writer.Write(moduleVersion);
                     // The update module is only written when present, so the payload has no marker
                     // for it; the reader must detect its absence from the end of the data.

@@ -15,7 +15,7 @@ namespace Ixtelin.Updater
         {
         }
 
-        public void Execute(string productName, string moudleName)
+        public void Execute(string productName, string moduleName)
         {
             byte[] data;
             using (var stream = new MemoryStream())
@@ -23,7 +23,7 @@ namespace Ixtelin.Updater
                 using (var writer = new BinaryWriter(stream))
                 {
                     writer.Write(productName);
-                    writer.Write(moudleName);
+                    writer.Write(moduleName);
                 }
                 // Taken after the writer is closed so the buffered bytes are flushed into the
                 // stream first.
