@@ -513,8 +513,7 @@ namespace Ixtelin.Updater
 
             // ReloadExe is set before subscribers run, so a subscriber can replace it. Whatever
             // value they leave is what gets sent back.
-            string exePath = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
-            e.ReloadExe = exePath;
+            e.ReloadExe = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
 
             if (PrepareForUpdate != null)
             {
@@ -526,9 +525,9 @@ namespace Ixtelin.Updater
             {
                 using (var writer = new BinaryWriter(mstream))
                 {
-                    // The reply starts with this fixed value, followed by the args as subscribers
-                    // left them, including Cancel and ReloadExe.
-                    writer.Write(2147549188u);
+                    // The reply starts with PrepareForUpdate's command with its top bit set, followed
+                    // by the args as subscribers left them, including Cancel and ReloadExe.
+                    writer.Write(0x80010004u);
                     writer.Write(e);
                 }
                 // ToArray still works after the writer has closed the stream, because
